@@ -1,0 +1,95 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
+
+using Physics;
+
+namespace MarbleArena
+{
+    /// <summary>
+    /// Edge detection for one controller, by player index 0 to 3. Each New flag is true only on the
+    /// frame the button or direction goes from up to down.
+    /// </summary>
+    public class PadUtil : GameScreen
+    {
+        public int PlayerID;
+
+        public bool NewRShoulder;
+        public bool NewLShoulder;
+        public bool NewX;
+        public bool NewB;
+        public bool NewY;
+        public bool NewA;
+        public bool NewStart;
+        public bool NewBack;
+        public bool NewNext;
+        public bool NewUp;
+        public bool NewDown;
+        public bool NewLeft;
+        public bool NewRight;
+
+        /// <summary>
+        /// The starting state is read from player one whatever PlayerID is, so a button already
+        /// held on another pad can register as new on the first update.
+        /// </summary>
+        protected GamePadState LastPad = GamePad.GetState(PlayerIndex.One);
+
+        public PadUtil(int PlayerID)
+        {
+            this.PlayerID = PlayerID;
+        }
+
+        public override void UpdateControls()
+        {
+            StarterGame Game = StarterGame.GetGame();
+            GamePadState Pad = GamePad.GetState((PlayerIndex)PlayerID);
+
+            Vector2 StickPos = Pad.ThumbSticks.Left;
+            Vector2 StickPos2 = Pad.ThumbSticks.Right;
+
+            NewRShoulder = Pad.Buttons.RightShoulder == ButtonState.Pressed && LastPad.Buttons.RightShoulder != ButtonState.Pressed;
+
+            NewLShoulder = Pad.Buttons.LeftShoulder == ButtonState.Pressed && LastPad.Buttons.LeftShoulder != ButtonState.Pressed;
+
+            NewX = Pad.Buttons.X == ButtonState.Pressed && LastPad.Buttons.X != ButtonState.Pressed;
+
+            NewB = Pad.Buttons.B == ButtonState.Pressed && LastPad.Buttons.B != ButtonState.Pressed;
+
+            NewY = Pad.Buttons.Y == ButtonState.Pressed && LastPad.Buttons.Y != ButtonState.Pressed;
+
+            NewA = Pad.Buttons.A == ButtonState.Pressed && LastPad.Buttons.A != ButtonState.Pressed;
+
+            NewStart = Pad.Buttons.Start == ButtonState.Pressed && LastPad.Buttons.Start != ButtonState.Pressed;
+
+            // Stick threshold. A push past 0.7 on an axis counts as a d-pad press, and fires again
+            // only after the stick comes back inside 0.7.
+            float TS = 0.7f;
+
+            NewLeft = Pad.IsButtonDown(Buttons.DPadLeft) && !LastPad.IsButtonDown(Buttons.DPadLeft);
+            NewLeft |= Pad.ThumbSticks.Left.X < -TS && !(LastPad.ThumbSticks.Left.X < -TS);
+
+            NewRight = Pad.IsButtonDown(Buttons.DPadRight) && !LastPad.IsButtonDown(Buttons.DPadRight);
+            NewRight |= Pad.ThumbSticks.Left.X > (TS) && !(LastPad.ThumbSticks.Left.X > (TS));
+
+            NewUp = Pad.IsButtonDown(Buttons.DPadUp) && !LastPad.IsButtonDown(Buttons.DPadUp);
+            NewUp |= Pad.ThumbSticks.Left.Y > (TS) && !(LastPad.ThumbSticks.Left.Y > (TS));
+
+            NewDown = Pad.IsButtonDown(Buttons.DPadDown) && !LastPad.IsButtonDown(Buttons.DPadDown);
+            NewDown |= Pad.ThumbSticks.Left.Y < -TS && !(LastPad.ThumbSticks.Left.Y < -TS);
+
+            NewBack = Pad.Buttons.Back == ButtonState.Pressed && LastPad.Buttons.Back != ButtonState.Pressed;
+
+            // A and Start both confirm a menu choice.
+            NewNext = NewA || NewStart;
+
+            // Must be the last step: every edge test above compares against the pad from the
+            // previous call.
+            LastPad = Pad;
+        }
+
+    }
+}
