@@ -7,17 +7,9 @@ using Microsoft.Xna.Framework.Graphics;
 using System.Runtime.Serialization;
 using SynapseGaming.LightingSystem.Core;
 using SynapseGaming.LightingSystem.Rendering;
-using SynapseGaming.LightingSystem.Effects;
-using SynapseGaming.LightingSystem.Input;
 using SynapseGaming.LightingSystem.Lights;
 using SynapseGaming.LightingSystem.Components;
-using SynapseGaming.LightingSystem.Shadows;
-using SynapseGaming.LightingSystem.Editor;
-using SynapseGaming.LightingSystem.Primitives;
-using SynapseGaming.LightingSystem.Processing;
-using SynapseGaming.LightingSystem.Physics;
 using SynapseGaming.LightingSystem.Serialization;
-using SynapseGaming.LightingSystem.Core.Logging;
 
 namespace MarbleArena
 {

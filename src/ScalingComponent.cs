@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using SynapseGaming.LightingSystem.Components;
 using SynapseGaming.LightingSystem.Core;
 using SynapseGaming.LightingSystem.Serialization;
-using XULToolkit;
 using System.Runtime.Serialization;
 using SynapseGaming.LightingSystem.Rendering;
 

@@ -83,7 +83,7 @@ namespace MarbleArena
             return Item;
         }
 
-        public MenuItem AddMenuItem(GetString GetCaption, Operation OnLeft, Operation OnRight, Operation OnActivate)
+        public MenuItem AddMenuItem(GetString GetCaption, Operation OnLeft, Operation OnRight, Operation OnActivate = null)
         {
             MenuItem Item = new MenuItem(
                 delegate()
@@ -162,12 +162,12 @@ namespace MarbleArena
             }
 
             int i = 0;
-            foreach(MenuItem Item in MenuItems)
+            foreach(MenuItem Entry in MenuItems)
             {
                 XUL.XULLabelWidget wid = Game.XULBase.GetWidget("Text" + i.ToString()) as XUL.XULLabelWidget;
                 if (wid != null)
                 {
-                    wid.Label = Item.GetString();
+                    wid.Label = Entry.GetString();
                     wid.Color = new Color(230, 230, 230);
 
                     if (i == MenuSelection)

@@ -174,6 +174,9 @@ namespace MarbleArena
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferredBackBufferHeight = 720;
             graphics.PreferMultiSampling = true;
+            // MonoGame asks for 32 samples, more than most GL drivers offer (Mesa's give 4), and
+            // then no device is created; 4 is what the game can count on.
+            graphics.PreparingDeviceSettings += (Sender, Args) => Args.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
             Window.Title = "Marble Masters: The Pit 1.9";
             graphics.ApplyChanges();
 
