@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using MarbleArena;
-using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true, MaxParallelThreads = 1)]
@@ -51,23 +50,49 @@ namespace Tests
             Assert.True(Condition(), "not reached in " + Limit + " frames");
         }
 
-        /// <summary>Puts a fresh press of the buttons into a screen's pad fields and updates it.</summary>
-        public static void Press(GameScreen Screen, params Buttons[] Pressed)
+        /// <summary>
+        /// Makes a screen as the game does (pad one primary, every pad released) and waits until
+        /// its page is up and the player has control.
+        /// </summary>
+        public static T Open<T>(Func<T> Make) where T : GameScreen
         {
-            Set(Screen, "LastGamePad", new GamePadState());
-            Set(Screen, "GamePadState", new GamePadState(Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Vector2.Zero, 0f, 0f, Pressed));
-            Screen.Update(false);
-        }
-
-        static void Set(GameScreen Screen, string Field, GamePadState Value)
-        {
-            typeof(GameScreen).GetField(Field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Screen, Value);
+            Frames(1);
+            StarterGame.PrimaryPlayer = Microsoft.Xna.Framework.PlayerIndex.One;
+            for (int i = 0; i < 4; i++)
+            {
+                Pads.Hold(i);
+            }
+            T Screen = Make();
+            Game.ActiveScreen = Screen;
+            Settle();
+            return Screen;
         }
 
         /// <summary>Waits out the intro and the fade so the player has control.</summary>
         public static void Settle()
         {
             Until(() => !Game.HasNoControl() && Game.QuePage == "", 600);
+        }
+
+        /// <summary>
+        /// Whether the game closes while the action runs; then it is brought back (content
+        /// loaded again, the platform's exit undone) so the test run goes on.
+        /// </summary>
+        public static bool Exits(Action Act)
+        {
+            bool Closed = false;
+            EventHandler<Microsoft.Xna.Framework.ExitingEventArgs> Handler = (Sender, Args) => Closed = true;
+            Game.Exiting += Handler;
+            Act();
+            Frames(1);
+            Game.Exiting -= Handler;
+            object Platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            Platform.GetType().GetField("_isExiting", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Platform, 0);
+            if (Closed)
+            {
+                typeof(StarterGame).GetMethod("LoadContent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Game, null);
+            }
+            return Closed;
         }
 
         public static string Label(string Name)

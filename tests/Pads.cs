@@ -19,6 +19,7 @@ namespace Tests
         [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualAxis(IntPtr Joystick, int Axis, short Value);
         [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualButton(IntPtr Joystick, int Button, byte Value);
         [DllImport(Sdl)] static extern void SDL_JoystickUpdate();
+        [DllImport(Sdl)] static extern int SDL_PushEvent(byte[] Event);
 
         static readonly Buttons[] Order = { Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Back, Buttons.BigButton, Buttons.Start, Buttons.LeftStick, Buttons.RightStick, Buttons.LeftShoulder, Buttons.RightShoulder, Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight };
         static IntPtr[] Handles;
@@ -55,12 +56,29 @@ namespace Tests
             }
             SDL_JoystickSetVirtualAxis(Handles[Player], 0, (short)(StickX * 32767));
             SDL_JoystickSetVirtualAxis(Handles[Player], 1, (short)(-StickY * 32767));
+            SDL_JoystickSetVirtualAxis(Handles[Player], 4, (short)(Array.IndexOf(Held, Buttons.LeftTrigger) >= 0 ? 32767 : 0));
+            SDL_JoystickSetVirtualAxis(Handles[Player], 5, (short)(Array.IndexOf(Held, Buttons.RightTrigger) >= 0 ? 32767 : 0));
             Pump();
         }
 
         public static void Hold(int Player, params Buttons[] Held)
         {
             Hold(Player, 0f, 0f, Held);
+        }
+
+        /// <summary>Presses and releases a key (an SDL key code), a frame each.</summary>
+        public static void Key(int Code)
+        {
+            foreach (int Type in new[] { 0x300, 0x301 })
+            {
+                byte[] Event = new byte[56];
+                BitConverter.GetBytes(Type).CopyTo(Event, 0);
+                Event[12] = (byte)(Type == 0x300 ? 1 : 0);
+                BitConverter.GetBytes(Code).CopyTo(Event, 20);
+                SDL_PushEvent(Event);
+                Pump();
+                Frames(1);
+            }
         }
 
         /// <summary>Presses and releases buttons on one pad, a frame each.</summary>

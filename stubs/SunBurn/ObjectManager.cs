@@ -73,6 +73,8 @@ namespace SynapseGaming.LightingSystem.Core
             SceneObject[] Snapshot = Objects.ToArray();
             SceneObject[] Floors = Snapshot.Where(IsFloor).ToArray();
             SceneObject[] Solids = Snapshot.Where(Object => Object.CollisionMove != null && !IsFloor(Object)).ToArray();
+            // The objects that take part in this step's updates are those updating as it begins.
+            SceneObject[] Updating = Snapshot.Where(Object => Object.UpdateType != UpdateType.None).ToArray();
 
             foreach (SceneObject Object in Solids.Where(Object => Object.CollisionType == CollisionType.Dynamic))
             {
@@ -87,9 +89,9 @@ namespace SynapseGaming.LightingSystem.Core
                 }
             }
 
-            foreach (SceneObject Object in Snapshot)
+            foreach (SceneObject Object in Updating)
             {
-                if (Object.UpdateType == UpdateType.None || !Objects.Contains(Object))
+                if (!Objects.Contains(Object))
                 {
                     continue;
                 }
