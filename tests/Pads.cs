@@ -66,19 +66,24 @@ namespace Tests
             Hold(Player, 0f, 0f, Held);
         }
 
-        /// <summary>Presses and releases a key (an SDL key code), a frame each.</summary>
+        /// <summary>Presses or releases a key (an SDL key code).</summary>
+        public static void Key(int Code, bool Down)
+        {
+            byte[] Event = new byte[56];
+            BitConverter.GetBytes(Down ? 0x300 : 0x301).CopyTo(Event, 0);
+            Event[12] = (byte)(Down ? 1 : 0);
+            BitConverter.GetBytes(Code).CopyTo(Event, 20);
+            SDL_PushEvent(Event);
+            Pump();
+        }
+
+        /// <summary>Presses and releases a key, a frame each.</summary>
         public static void Key(int Code)
         {
-            foreach (int Type in new[] { 0x300, 0x301 })
-            {
-                byte[] Event = new byte[56];
-                BitConverter.GetBytes(Type).CopyTo(Event, 0);
-                Event[12] = (byte)(Type == 0x300 ? 1 : 0);
-                BitConverter.GetBytes(Code).CopyTo(Event, 20);
-                SDL_PushEvent(Event);
-                Pump();
-                Frames(1);
-            }
+            Key(Code, true);
+            Frames(1);
+            Key(Code, false);
+            Frames(1);
         }
 
         /// <summary>Presses and releases buttons on one pad, a frame each.</summary>

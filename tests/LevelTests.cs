@@ -1,0 +1,146 @@
+using System.Linq;
+using MarbleArena;
+using Microsoft.Xna.Framework.Input;
+using SynapseGaming.LightingSystem.Core;
+using SynapseGaming.LightingSystem.Rendering;
+using Xunit;
+using static Tests.Harness;
+using static Tests.Pads;
+using Vector3 = Microsoft.Xna.Framework.Vector3;
+
+namespace Tests
+{
+    public class LevelTests
+    {
+        static void Play(int Level)
+        {
+            Open(() =>
+            {
+                Game.IsPracticing = false;
+                Game.LoadLevel(Level, false);
+                return new GamePlayScreen();
+            });
+            Frames(1);
+        }
+
+        static SceneObject Find(string Name)
+        {
+            return Game.GetSceneObject(Name);
+        }
+
+        static void Place(string Name, Vector3 Position, Vector3 Velocity)
+        {
+            SceneObject Object = Find(Name);
+            Microsoft.Xna.Framework.Matrix World = Object.World;
+            World.Translation = Position;
+            Object.World = World;
+            Object.CollisionMove.Velocity = Velocity;
+        }
+
+        static DamageComponent Damage(string Name)
+        {
+            return Find(Name).Components.GetComponent<DamageComponent>(false);
+        }
+
+        [Fact]
+        public void IntroCountsInThenTheStickRollsTheMarble()
+        {
+            Game.IsPracticing = false;
+            Game.LoadLevel(1, false);
+            Game.ActiveScreen = new GamePlayScreen();
+            Frames(2);
+            Assert.Equal("Level 1", Variable("StartNote"));
+            Settle();
+            Frames(1);
+            Assert.Equal("GO!", Variable("StartNote"));
+            Vector3 Start = Find("You").World.Translation;
+            Hold(0, 0f, 1f);
+            Frames(30);
+            Hold(0);
+            Assert.True(Find("You").World.Translation.X > Start.X + 1f);
+            Frames(40);
+            Assert.Equal("", Variable("StartNote"));
+        }
+
+        [Fact]
+        public void HudShowsHealthTimeAndLevel()
+        {
+            Play(2);
+            Damage("You").Health = 40f;
+            Frames(10);
+            Assert.Equal("40%", Variable("Health"));
+            XUL.XULWidget Bar = Game.XULBase.GetWidget("HealthBar");
+            Assert.Equal(0.4f * Bar.Parent.Size.X, Bar.Size.X, 2);
+            Assert.Equal("2", Variable("Level"));
+            Assert.True(Game.TimeRemaining < 30 * 60);
+            Assert.StartsWith("29.", Variable("Time"));
+        }
+
+        [Fact]
+        public void EnemiesPushTowardThePlayerFromLevelTwo()
+        {
+            Play(2);
+            float Before = Vector3.Distance(Find("Enemy0").World.Translation, Find("You").World.Translation);
+            Frames(40);
+            Assert.True(Vector3.Distance(Find("Enemy0").World.Translation, Find("You").World.Translation) < Before - 1f);
+        }
+
+        [Fact]
+        public void EnemiesOffTheEdgeDieThenTheLevelIsWonSavedAndTheNextLoads()
+        {
+            Play(1);
+            Game.Tries = 2;
+            Place("Enemy0", new Vector3(80, 1, 23), Vector3.Zero);
+            Place("Enemy1", new Vector3(80, 1, 30), Vector3.Zero);
+            Until(() => Game.ActiveScreen is WaitForWinScreen, 120);
+            Assert.True(Damage("Enemy0").IsDestroyed);
+            Frames(50);
+            Assert.IsType<WaitForWinScreen>(Game.ActiveScreen);
+            Until(() => Game.ActiveScreen is WinScreen, 30);
+            Assert.Equal(2, Game.Settings.SaveLevel);
+            Assert.Equal(2, Game.Settings.SaveRetries);
+            Settle();
+            Tap(0, Buttons.A);
+            Until(() => Game.ActiveScreen is GamePlayScreen && Game.CurrentLevel == 2);
+        }
+
+        [Fact]
+        public void SpikesTakeHealthAndShatterMarbles()
+        {
+            Play(1);
+            Vector3 Spike = Find("SpikeBall").World.Translation;
+            Damage("Enemy0").Health = 1f;
+            Place("Enemy0", Spike + new Vector3(2.1f, 0, 0), Vector3.Zero);
+            Place("SpikeBall", Spike, new Vector3(10, 0, 0));
+            Frames(2);
+            Assert.Null(Find("Enemy0"));
+            Assert.Equal(7, Game.sceneInterface.ObjectManager.Objects.Count(Object => Object.Name == ""));
+
+            Place("You", Spike + new Vector3(-2.1f, 0, 0), Vector3.Zero);
+            Place("SpikeBall", Spike, new Vector3(-10, 0, 0));
+            Frames(2);
+            Assert.InRange(Damage("You").Health, 1f, 99f);
+            Damage("You").Health = 1f;
+            Place("You", Spike + new Vector3(-2.1f, 0, 0), Vector3.Zero);
+            Place("SpikeBall", Spike, new Vector3(-10, 0, 0));
+            Frames(2);
+            Assert.Equal(ObjectVisibility.None, Find("You").Visibility);
+            Until(() => Game.ActiveScreen is LoseScreen, 5);
+            Frames(40);
+            Assert.NotNull(Game.XULBase.GetWidget("HealthBar"));
+            Frames(6);
+            Assert.Null(Game.XULBase.GetWidget("HealthBar"));
+        }
+
+        [Fact]
+        public void AcceleratorPushesTheMarbleAlongItsFacing()
+        {
+            Play(1);
+            Vector3 Pad = Find("Accelerator").World.Translation;
+            Place("You", Pad + new Vector3(0, 1.5f, 0), Vector3.Zero);
+            Frames(10);
+            Assert.NotNull(Find("You").Components.GetComponent<AccelerationComponent>(false));
+            Assert.True(Find("You").CollisionMove.Velocity.Z < -2f);
+        }
+    }
+}
