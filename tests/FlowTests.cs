@@ -14,27 +14,9 @@ namespace Tests
     {
         const int KeyP = 'p', KeyTilde = '`', KeyNext = ']', KeyPrevious = '[', KeyEscape = 27, KeyF5 = 0x4000003E;
 
-        static void Play(int Level, bool Practice = false)
-        {
-            Open(() =>
-            {
-                Game.IsPracticing = Practice;
-                Game.LoadLevel(Level, false);
-                return new GamePlayScreen();
-            });
-            Frames(1);
-        }
-
         static SceneObject You
         {
             get { return Game.GetSceneObject("You"); }
-        }
-
-        static void Move(Vector3 Position)
-        {
-            Microsoft.Xna.Framework.Matrix World = You.World;
-            World.Translation = Position;
-            You.World = World;
         }
 
         [Fact]
@@ -42,7 +24,7 @@ namespace Tests
         {
             Play(1);
             Game.Tries = 2;
-            Move(new Vector3(90, 1, 23));
+            Place("You", new Vector3(90, 1, 23));
             Until(() => Game.ActiveScreen is LoseScreen, 120);
             Assert.Equal(3, Game.Settings.SaveRetries);
             Frames(40);
@@ -69,7 +51,7 @@ namespace Tests
         public void PracticeLossQuitsToTheMenuOnPractice()
         {
             Play(1, true);
-            Move(new Vector3(90, 1, 23));
+            Place("You", new Vector3(90, 1, 23));
             Until(() => Game.ActiveScreen is LoseScreen, 120);
             Settle();
             Tap(0, Buttons.B);
@@ -107,7 +89,7 @@ namespace Tests
         public void LevelKeysReloadStepThroughLevelsAndEscapeQuits()
         {
             Play(1);
-            Move(new Vector3(50, 1, 23));
+            Place("You", new Vector3(50, 1, 23));
             Key(KeyF5);
             Assert.Equal(45f, You.World.Translation.X, 1);
             Key(KeyNext);
@@ -167,11 +149,7 @@ namespace Tests
         {
             Play(2);
             Assert.True(Game.BugWithTrial);
-            SceneObject Enemy = Game.GetSceneObject("Enemy0");
-            Microsoft.Xna.Framework.Matrix World = Enemy.World;
-            World.Translation = You.World.Translation + new Vector3(1.9f, 0, 0);
-            Enemy.World = World;
-            Enemy.CollisionMove.Velocity = new Vector3(-10, 0, 0);
+            Place("Enemy0", You.World.Translation + new Vector3(1.9f, 0, 0), new Vector3(-10, 0, 0));
             Frames(2);
             Assert.IsType<PurchaseScreen>(Game.ActiveScreen);
             Settle();

@@ -68,6 +68,28 @@ namespace Tests
             return Screen;
         }
 
+        /// <summary>Opens a level to play, as the menus do, once the player has control.</summary>
+        public static void Play(int Level, bool Practice = false)
+        {
+            Open(() =>
+            {
+                Game.IsPracticing = Practice;
+                Game.LoadLevel(Level, false);
+                return new GamePlayScreen();
+            });
+            Frames(1);
+        }
+
+        /// <summary>Puts a scene object at a position with a velocity.</summary>
+        public static void Place(string Name, Microsoft.Xna.Framework.Vector3 Position, Microsoft.Xna.Framework.Vector3 Velocity = default)
+        {
+            SynapseGaming.LightingSystem.Rendering.SceneObject Object = Game.GetSceneObject(Name);
+            Microsoft.Xna.Framework.Matrix World = Object.World;
+            World.Translation = Position;
+            Object.World = World;
+            Object.CollisionMove.Velocity = Velocity;
+        }
+
         /// <summary>Waits out the intro and the fade so the player has control.</summary>
         public static void Settle()
         {

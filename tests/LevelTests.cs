@@ -12,29 +12,9 @@ namespace Tests
 {
     public class LevelTests
     {
-        static void Play(int Level)
-        {
-            Open(() =>
-            {
-                Game.IsPracticing = false;
-                Game.LoadLevel(Level, false);
-                return new GamePlayScreen();
-            });
-            Frames(1);
-        }
-
         static SceneObject Find(string Name)
         {
             return Game.GetSceneObject(Name);
-        }
-
-        static void Place(string Name, Vector3 Position, Vector3 Velocity)
-        {
-            SceneObject Object = Find(Name);
-            Microsoft.Xna.Framework.Matrix World = Object.World;
-            World.Translation = Position;
-            Object.World = World;
-            Object.CollisionMove.Velocity = Velocity;
         }
 
         static DamageComponent Damage(string Name)
@@ -90,8 +70,8 @@ namespace Tests
         {
             Play(1);
             Game.Tries = 2;
-            Place("Enemy0", new Vector3(80, 1, 23), Vector3.Zero);
-            Place("Enemy1", new Vector3(80, 1, 30), Vector3.Zero);
+            Place("Enemy0", new Vector3(80, 1, 23));
+            Place("Enemy1", new Vector3(80, 1, 30));
             Until(() => Game.ActiveScreen is WaitForWinScreen, 120);
             Assert.True(Damage("Enemy0").IsDestroyed);
             Frames(50);
@@ -110,18 +90,18 @@ namespace Tests
             Play(1);
             Vector3 Spike = Find("SpikeBall").World.Translation;
             Damage("Enemy0").Health = 1f;
-            Place("Enemy0", Spike + new Vector3(2.1f, 0, 0), Vector3.Zero);
+            Place("Enemy0", Spike + new Vector3(2.1f, 0, 0));
             Place("SpikeBall", Spike, new Vector3(10, 0, 0));
             Frames(2);
             Assert.Null(Find("Enemy0"));
             Assert.Equal(7, Game.sceneInterface.ObjectManager.Objects.Count(Object => Object.Name == ""));
 
-            Place("You", Spike + new Vector3(-2.1f, 0, 0), Vector3.Zero);
+            Place("You", Spike + new Vector3(-2.1f, 0, 0));
             Place("SpikeBall", Spike, new Vector3(-10, 0, 0));
             Frames(2);
             Assert.InRange(Damage("You").Health, 1f, 99f);
             Damage("You").Health = 1f;
-            Place("You", Spike + new Vector3(-2.1f, 0, 0), Vector3.Zero);
+            Place("You", Spike + new Vector3(-2.1f, 0, 0));
             Place("SpikeBall", Spike, new Vector3(-10, 0, 0));
             Frames(2);
             Assert.Equal(ObjectVisibility.None, Find("You").Visibility);
@@ -137,7 +117,7 @@ namespace Tests
         {
             Play(1);
             Vector3 Pad = Find("Accelerator").World.Translation;
-            Place("You", Pad + new Vector3(0, 1.5f, 0), Vector3.Zero);
+            Place("You", Pad + new Vector3(0, 1.5f, 0));
             Frames(10);
             Assert.NotNull(Find("You").Components.GetComponent<AccelerationComponent>(false));
             Assert.True(Find("You").CollisionMove.Velocity.Z < -2f);

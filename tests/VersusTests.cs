@@ -1,7 +1,6 @@
 using MarbleArena;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using SynapseGaming.LightingSystem.Rendering;
 using Xunit;
 using static Tests.Harness;
 using static Tests.Pads;
@@ -22,10 +21,7 @@ namespace Tests
 
         static void Drop(string Name)
         {
-            SceneObject Marble = Game.GetSceneObject(Name);
-            Microsoft.Xna.Framework.Matrix World = Marble.World;
-            World.Translation += new Vector3(40, 0, 0);
-            Marble.World = World;
+            Place(Name, Game.GetSceneObject(Name).World.Translation + new Vector3(40, 0, 0));
         }
 
         [Fact]
