@@ -32,10 +32,15 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Steps the game; each step is one update of 1/60 s (the timer is reset first, so a slow
+        /// machine does not run extra updates to catch up).
+        /// </summary>
         public static void Frames(int Count)
         {
             for (int i = 0; i < Count; i++)
             {
+                Game.ResetElapsedTime();
                 Game.RunOneFrame();
             }
         }
@@ -45,7 +50,7 @@ namespace Tests
         {
             for (int i = 0; i < Limit && !Condition(); i++)
             {
-                Game.RunOneFrame();
+                Frames(1);
             }
             Assert.True(Condition(), "not reached in " + Limit + " frames");
         }

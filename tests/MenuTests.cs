@@ -25,6 +25,10 @@ namespace Tests
         public void TitleConfirmOnAnyPadMakesItPrimaryAndOpensTheMenu()
         {
             Open(() => new TitleScreen());
+            Game.TrialPurchase.String = "";
+            Tap(0, Buttons.Y);
+            Assert.Equal("", Variable("TrialPurchase"));
+            Assert.IsType<TitleScreen>(Game.ActiveScreen);
             Game.Settings.HighestLevel = 4;
             Frames(1);
             Assert.Equal("Skill: Level 4", Variable("HighScore"));
