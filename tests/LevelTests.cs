@@ -57,8 +57,14 @@ namespace Tests
         }
 
         [Fact]
-        public void EnemiesPushTowardThePlayerFromLevelTwo()
+        public void EnemiesArePassiveOnLevelOneAndPushTowardThePlayerFromLevelTwoWhileSpikesSpin()
         {
+            Play(1);
+            Vector3 Enemy = Find("Enemy0").World.Translation;
+            Vector3 Facing = Find("SpikeBall").World.Forward;
+            Frames(40);
+            Assert.Equal(Enemy, Find("Enemy0").World.Translation);
+            Assert.NotEqual(Facing, Find("SpikeBall").World.Forward);
             Play(2);
             float Before = Vector3.Distance(Find("Enemy0").World.Translation, Find("You").World.Translation);
             Frames(40);
