@@ -2,7 +2,6 @@
 // rectangle) and Label elements, each with optional Name, X, Y, Width, Height, Color ("r,g,b" or
 // "r,g,b,a") and Visible; a Label has Text, or Variable naming a bound XULString whose current
 // String is drawn each frame, and may set Scale and Center="true".
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
