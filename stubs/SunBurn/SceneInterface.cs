@@ -79,13 +79,11 @@ namespace SynapseGaming.LightingSystem.Core
     {
         public Matrix View { get; private set; }
         public Matrix Projection { get; private set; }
-        public SceneEnvironment Environment { get; private set; }
 
         public void BeginFrameRendering(Matrix View, Matrix Projection, GameTime GameTime, SceneEnvironment Environment, FrameBuffers FrameBuffers, bool RenderingToScreen)
         {
             this.View = View;
             this.Projection = Projection;
-            this.Environment = Environment;
         }
 
         public void EndFrameRendering()
