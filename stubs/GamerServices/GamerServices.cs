@@ -37,7 +37,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class GamerPrivileges
     {
-        public bool AllowPurchaseContent { get; internal set; }
+        public bool AllowPurchaseContent { get; }
     }
 
     public class SignedInGamer

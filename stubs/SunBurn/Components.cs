@@ -41,12 +41,12 @@ namespace SynapseGaming.LightingSystem.Components
             this.Owner = Owner;
         }
 
-        /// <summary>The first component of type T, or null.</summary>
+        /// <summary>The first component of exactly type T, or null.</summary>
         public T GetComponent<T>(bool IncludeDerived) where T : BaseComponent
         {
             foreach (BaseComponent Component in Items)
             {
-                if (Component.GetType() == typeof(T) || (IncludeDerived && Component is T))
+                if (Component.GetType() == typeof(T))
                 {
                     return (T)Component;
                 }
@@ -67,8 +67,6 @@ namespace SynapseGaming.LightingSystem.Serialization
 {
     public interface IFullSerializable
     {
-        void GetObjectData(SerializationInfo info, StreamingContext context);
-
         void SetObjectData(SerializationInfo info, StreamingContext context);
     }
 

@@ -1,7 +1,5 @@
 // Stand-in for the SunBurn engine's scene objects and collision types (not served). Every object
 // is a sphere of radius |World.Right| for the stand-in physics in ObjectManager.
-using System;
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SynapseGaming.LightingSystem.Collision;
@@ -10,23 +8,20 @@ using SynapseGaming.LightingSystem.Core;
 
 namespace SynapseGaming.LightingSystem.Core
 {
-    public enum HullType { Sphere, Box, ConvexHull, Mesh }
+    public enum HullType { Sphere, ConvexHull }
 
     public enum CollisionType { None, Static, Dynamic }
 
     public enum UpdateType { None, Automatic, Dynamic }
 
-    public enum StaticLightingType { None, Default }
+    public enum StaticLightingType { None }
 
     public enum ObjectVisibility { None, Rendered, RenderAllShadowed }
 
-    [Flags]
-    public enum ObjectFilter { Static = 1, Dynamic = 2, All = 0xFFFF }
+    public enum ObjectFilter { }
 
     public interface ISceneEntity
     {
-        string Name { get; }
-
         Matrix World { get; set; }
 
         ComponentCollection Components { get; }
@@ -60,8 +55,6 @@ namespace SynapseGaming.LightingSystem.Collision
     public interface IMovableObject
     {
         string Name { get; }
-
-        Matrix World { get; set; }
     }
 
     public struct CollisionPoint
@@ -102,8 +95,6 @@ namespace SynapseGaming.LightingSystem.Rendering
     public class SceneObject : SceneEntity, IMovableObject
     {
         CollisionType collisionType;
-
-        internal readonly List<ModelMesh> Meshes = new List<ModelMesh>();
 
         public SceneObject()
         {
@@ -158,9 +149,9 @@ namespace SynapseGaming.LightingSystem.Rendering
             get { return World.Right.Length(); }
         }
 
+        /// <summary>The renderer draws every object as a sphere, so the mesh is not kept.</summary>
         public void AddModelMesh(ModelMesh Mesh, string EffectName)
         {
-            Meshes.Add(Mesh);
         }
 
         internal void RaiseCollision(IMovableObject Collider, IMovableObject Collidee, CollisionPoint Point)

@@ -51,7 +51,5 @@ namespace SynapseGaming.LightingSystem.Core
     /// <summary>The engine's list of shared content; the game only loads it.</summary>
     public class ContentRepository
     {
-        [ContentSerializer(Optional = true)]
-        public List<string> Names = new List<string>();
     }
 }

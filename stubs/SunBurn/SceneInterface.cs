@@ -16,13 +16,13 @@ using SynapseGaming.LightingSystem.Shadows.Forward;
 
 namespace SynapseGaming.LightingSystem.Core
 {
-    public enum RenderingSystemType { Forward, Deferred }
+    public enum RenderingSystemType { Forward }
 
-    public enum CollisionSystemType { None, Physics }
+    public enum CollisionSystemType { Physics }
 
-    public enum DetailPreference { Off, Low, Medium, High, FullOrHigh }
+    public enum DetailPreference { Medium, FullOrHigh }
 
-    public enum SamplingPreference { Point, Linear, Anisotropic }
+    public enum SamplingPreference { Anisotropic }
 
     public class SystemPreferences
     {
@@ -60,17 +60,10 @@ namespace SynapseGaming.LightingSystem.Core
     {
         public FrameBuffers(int Width, int Height, DetailPreference Detail, DetailPreference AntiAliasing)
         {
-            this.Width = Width;
-            this.Height = Height;
         }
-
-        public int Width { get; private set; }
-        public int Height { get; private set; }
-        public bool IsDisposed { get; private set; }
 
         public void Dispose()
         {
-            IsDisposed = true;
         }
     }
 
@@ -158,7 +151,6 @@ namespace SynapseGaming.LightingSystem.Core
         public ResourceManager ResourceManager { get; private set; }
         public ShadowMapManager ShadowMapManager { get; private set; }
         public EditorManager Editor { get; private set; }
-        public SystemPreferences Preferences { get; private set; }
 
         public void CreateDefaultManagers(RenderingSystemType Rendering, CollisionSystemType Collision, bool Editor)
         {
@@ -170,9 +162,9 @@ namespace SynapseGaming.LightingSystem.Core
             this.Editor = new EditorManager();
         }
 
+        /// <summary>The plain renderer has no quality settings to apply.</summary>
         public void ApplyPreferences(SystemPreferences Preferences)
         {
-            this.Preferences = Preferences;
         }
 
         /// <summary>
