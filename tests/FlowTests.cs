@@ -50,6 +50,7 @@ namespace Tests
         [Fact]
         public void PracticeLossQuitsToTheMenuOnPractice()
         {
+            Game.Settings.SaveLevel = 0;
             Play(1, true);
             Place("You", new Vector3(90, 1, 23));
             Until(() => Game.ActiveScreen is LoseScreen, 120);

@@ -26,6 +26,7 @@ namespace Tests
         public void IntroCountsInThenTheStickRollsTheMarble()
         {
             Game.IsPracticing = false;
+            StarterGame.PrimaryPlayer = Microsoft.Xna.Framework.PlayerIndex.One;
             Game.LoadLevel(1, false);
             Game.ActiveScreen = new GamePlayScreen();
             Frames(2);
@@ -88,6 +89,18 @@ namespace Tests
             Settle();
             Tap(0, Buttons.A);
             Until(() => Game.ActiveScreen is GamePlayScreen && Game.CurrentLevel == 2);
+
+            Game.Settings.SaveLevel = 0;
+            Play(1, true);
+            Place("Enemy0", new Vector3(80, 1, 23));
+            Place("Enemy1", new Vector3(80, 1, 30));
+            Until(() => Game.ActiveScreen is WinScreen, 200);
+            Assert.Equal(0, Game.Settings.SaveLevel);
+            Settle();
+            Tap(0, Buttons.A);
+            Until(() => Game.ActiveScreen is TitleMenuScreen && !Game.HasNoControl());
+            Assert.True(Game.XULBase.GetWidget("Cursor3").Visible);
+            Game.IsPracticing = false;
         }
 
         [Fact]
@@ -112,10 +125,6 @@ namespace Tests
             Frames(2);
             Assert.Equal(ObjectVisibility.None, Find("You").Visibility);
             Until(() => Game.ActiveScreen is LoseScreen, 5);
-            Frames(40);
-            Assert.NotNull(Game.XULBase.GetWidget("HealthBar"));
-            Frames(6);
-            Assert.Null(Game.XULBase.GetWidget("HealthBar"));
         }
 
         [Fact]

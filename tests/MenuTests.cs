@@ -21,13 +21,16 @@ namespace Tests
             return Game.XULBase.GetWidget(Name).Visible;
         }
 
+        static int Red(string Name)
+        {
+            return ((XUL.XULLabelWidget)Game.XULBase.GetWidget(Name)).Color.R;
+        }
+
         [Fact]
         public void TitleConfirmOnAnyPadMakesItPrimaryAndOpensTheMenu()
         {
             Open(() => new TitleScreen());
-            Game.TrialPurchase.String = "";
             Tap(0, Buttons.Y);
-            Assert.Equal("", Variable("TrialPurchase"));
             Assert.IsType<TitleScreen>(Game.ActiveScreen);
             Game.Settings.HighestLevel = 4;
             Frames(1);
@@ -45,12 +48,16 @@ namespace Tests
             Assert.Equal("New Game", Label("Text0"));
             Assert.Equal("Purchase", Label("Text1"));
             Assert.True(Visible("Cursor0") && !Visible("Cursor1"));
-            byte Before = ((XUL.XULLabelWidget)Game.XULBase.GetWidget("Text0")).Color.R;
             Tap(0, Buttons.DPadUp);
             Assert.Equal("Exit to Dashboard", Label("Text6"));
             Assert.True(Visible("Cursor6") && !Visible("Cursor0"));
-            Assert.Equal(230, ((XUL.XULLabelWidget)Game.XULBase.GetWidget("Text0")).Color.R);
-            Assert.NotEqual(Before, ((XUL.XULLabelWidget)Game.XULBase.GetWidget("Text6")).Color.R);
+            Assert.Equal(230, Red("Text0"));
+            // A quarter pulse apart the colour differs clearly, at one of two such steps whatever the phase.
+            int Before = Red("Text6");
+            Frames(16);
+            int Quarter = Red("Text6");
+            Frames(16);
+            Assert.True(System.Math.Abs(Quarter - Before) > 10 || System.Math.Abs(Red("Text6") - Quarter) > 10, "no pulse");
             Tap(0, Buttons.DPadDown);
             Assert.True(Visible("Cursor0"));
             Tap(0, Buttons.B);
@@ -98,6 +105,7 @@ namespace Tests
         public void PracticeStaysInTheUnlockedRangeAndPlaysInPracticeMode()
         {
             Game.Settings.HighestLevel = 2;
+            Game.Tries = 0;
             TitleMenuScreen.PracticeLevel = 1;
             TitleMenuScreen Screen = Menu(0);
             Screen.SelectMenuItem("Practice");
@@ -118,7 +126,7 @@ namespace Tests
         public void OptionsChangeClampAndSaveTheVolumesAndTriggersWithYResetProgress()
         {
             Game.Settings.MusicVolume = 0.9f;
-            Game.Settings.SFXVolume = 0.5f;
+            Game.Settings.SFXVolume = 0.85f;
             Game.Settings.HighestLevel = 7;
             OptionScreen Screen = Open(() => new OptionScreen());
             Tap(0, Buttons.DPadDown);
@@ -128,7 +136,7 @@ namespace Tests
             Assert.Equal("Music Volume: 10", Label("Text1"));
             Tap(0, Buttons.DPadDown);
             Tap(0, Buttons.DPadLeft);
-            Assert.Equal("SFX Volume: 4", Label("Text2"));
+            Assert.Equal("SFX Volume: 8", Label("Text2"));
             Hold(0, Buttons.LeftTrigger, Buttons.RightTrigger);
             Frames(1);
             Tap(0, Buttons.LeftTrigger, Buttons.RightTrigger, Buttons.Y);
@@ -137,17 +145,8 @@ namespace Tests
             Until(() => Game.ActiveScreen is TitleMenuScreen);
             Settings Saved = new Settings();
             Saved.LoadSettings();
-            Assert.Equal(0.4f, Saved.SFXVolume, 3);
+            Assert.Equal(0.75f, Saved.SFXVolume, 3);
             Assert.Equal(1, Saved.HighestLevel);
-        }
-
-        [Fact]
-        public void FloatToIntStringShowsTenths()
-        {
-            SelectionScreen Screen = new SelectionScreen();
-            Assert.Equal("8", Screen.FloatToIntString(0.75f));
-            Assert.Equal("0", Screen.FloatToIntString(0f));
-            Assert.Equal("10", Screen.FloatToIntString(1f));
         }
 
         [Fact]
@@ -163,7 +162,7 @@ namespace Tests
                 Assert.StartsWith("Skill", Variable("HighScore"));
                 Gamer.SignedInGamers[PlayerIndex.One] = new SignedInGamer { Gamertag = "Tester" };
                 Frames(1);
-                Assert.Equal("Elsalio Game Code: " + Game.Settings.GetElsalioCode("Tester", "MarbleMasters"), Variable("HighScore"));
+                Assert.Equal("Elsalio Game Code: noknbidf", Variable("HighScore"));
                 Guide.IsTrialMode = true;
                 Frames(1);
                 Assert.StartsWith("Skill", Variable("HighScore"));

@@ -3,9 +3,11 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Text;
 using MarbleArena;
+using Microsoft.Xna.Framework.Input;
 using MiscUtil.Checksum;
 using Xunit;
 using static Tests.Harness;
+using static Tests.Pads;
 
 namespace Tests
 {
@@ -27,6 +29,9 @@ namespace Tests
             Frames(1);
             Assert.NotNull(Game.XULBase.GetWidget("HealthBar"));
             Assert.Null(Game.XULBase.GetWidget("IsTrial"));
+            Open(() => new LogoScreen());
+            Tap(1, Buttons.B);
+            Until(() => Game.ActiveScreen is TitleScreen, 60);
         }
 
         [Fact]
@@ -86,7 +91,7 @@ namespace Tests
             {
                 Frames(90);
                 int Rate = (int)typeof(DebugComponents.FPSComponent).GetField("frameRate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Fps);
-                Assert.InRange(Rate, 1, 200);
+                Assert.InRange(Rate, 59, 61);
             }
             finally
             {

@@ -24,6 +24,14 @@ namespace Tests
             Place(Name, Game.GetSceneObject(Name).World.Translation + new Vector3(40, 0, 0));
         }
 
+        /// <summary>The primary pad starts the match on the arena select; waits until it is under way.</summary>
+        static void StartMatch()
+        {
+            Tap(0, Buttons.A);
+            Until(() => Game.ActiveScreen is MultiplayerPlayScreen);
+            Settle();
+        }
+
         [Fact]
         public void ArenasWrapAndPadsJoinLeaveAndTheTrialAsksToPurchase()
         {
@@ -61,9 +69,7 @@ namespace Tests
                 Frames(40);
                 Assert.IsType<MultiplayerLevelSelectScreen>(Game.ActiveScreen);
                 Tap(2, Buttons.A);
-                Tap(0, Buttons.A);
-                Until(() => Game.ActiveScreen is MultiplayerPlayScreen);
-                Settle();
+                StartMatch();
                 Assert.Null(Game.GetSceneObject("P1"));
                 Assert.Null(Game.GetSceneObject("Spike3"));
                 float Radius = Game.GetSceneObject("Map").World.Right.Length();
@@ -82,9 +88,11 @@ namespace Tests
                 Tap(3, Buttons.A);
                 Until(() => Game.ActiveScreen is MultiplayerLevelSelectScreen);
                 Settle();
-                Tap(0, Buttons.A);
-                Until(() => Game.ActiveScreen is MultiplayerPlayScreen);
+                StartMatch();
+                Tap(0, Buttons.Back);
+                Until(() => Game.ActiveScreen is MultiplayerLevelSelectScreen);
                 Settle();
+                StartMatch();
                 Drop("P0");
                 Drop("P2");
                 Until(() => Variable("LevelNote") == "Tie", 200);
