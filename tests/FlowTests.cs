@@ -54,11 +54,7 @@ namespace Tests
             Play(1, true);
             Place("You", new Vector3(90, 1, 23));
             Until(() => Game.ActiveScreen is LoseScreen, 120);
-            Settle();
-            Tap(0, Buttons.B);
-            Until(() => Game.ActiveScreen is TitleMenuScreen && !Game.HasNoControl());
-            Assert.True(Game.XULBase.GetWidget("Cursor3").Visible);
-            Game.IsPracticing = false;
+            LeavePracticeToTheMenu(Buttons.B);
         }
 
         [Fact]

@@ -122,6 +122,19 @@ namespace Tests
             return Closed;
         }
 
+        /// <summary>
+        /// Leaves a practice level's end page with the button; the title menu comes back with
+        /// Practice selected (its fourth item with no save in a trial).
+        /// </summary>
+        public static void LeavePracticeToTheMenu(Microsoft.Xna.Framework.Input.Buttons Button)
+        {
+            Settle();
+            Pads.Tap(0, Button);
+            Until(() => Game.ActiveScreen is TitleMenuScreen && !Game.HasNoControl());
+            Assert.True(Game.XULBase.GetWidget("Cursor3").Visible);
+            Game.IsPracticing = false;
+        }
+
         public static string Label(string Name)
         {
             return ((XUL.XULLabelWidget)Game.XULBase.GetWidget(Name)).Label;

@@ -96,11 +96,7 @@ namespace Tests
             Place("Enemy1", new Vector3(80, 1, 30));
             Until(() => Game.ActiveScreen is WinScreen, 200);
             Assert.Equal(0, Game.Settings.SaveLevel);
-            Settle();
-            Tap(0, Buttons.A);
-            Until(() => Game.ActiveScreen is TitleMenuScreen && !Game.HasNoControl());
-            Assert.True(Game.XULBase.GetWidget("Cursor3").Visible);
-            Game.IsPracticing = false;
+            LeavePracticeToTheMenu(Buttons.A);
         }
 
         [Fact]
