@@ -46,10 +46,6 @@ namespace MarbleArena
             base.OnAddedToParentObject();
         }
 
-        /// <summary>
-        /// TrialComment is read on load but never written here, so a round trip drops it and it
-        /// loads back with the LevelName read that follows.
-        /// </summary>
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             StarterGame.GetGame();
@@ -60,6 +56,9 @@ namespace MarbleArena
 
             string s = this.LevelComment;
             SerializationHelper.SerializeFieldOrEnum<string>(ref s, info, "LevelComment");
+
+            s = this.TrialComment;
+            SerializationHelper.SerializeFieldOrEnum<string>(ref s, info, "TrialComment");
 
             s = this.LevelName;
             SerializationHelper.SerializeFieldOrEnum<string>(ref s, info, "LevelName");

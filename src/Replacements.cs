@@ -89,7 +89,8 @@ namespace MarbleArena
             // Height is dropped so the push stays horizontal.
             dir.Y = 0;
 
-            dir.Normalize();
+            // Straight above or below the target there is no direction, and no push.
+            if (dir != Vector3.Zero) dir.Normalize();
            
             if (MySelf.CollisionMove == null) return;
             // The force is applied 1.9 units above the centre, matching the push point used by

@@ -35,9 +35,8 @@ namespace MarbleArena
             {
                 if ((StarterGame.GetGame().Frame % 4) != 0)
                     return;
-                // Squaring twice makes the multiplayer factor Scale to the fourth power, which
-                // makes up for updating only one frame in four.
-                Scale *= Scale;
+                // Squaring here and once more below makes the multiplayer factor Scale to the
+                // fourth power, which makes up for updating only one frame in four.
                 Scale *= Scale;
             }
 

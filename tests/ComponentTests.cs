@@ -23,9 +23,23 @@ namespace Tests
             LevelPropertiesComponent Properties = Game.GetSceneObject("Level").Components.GetComponent<LevelPropertiesComponent>(false);
             Assert.Equal("Growing Pains", Properties.LevelName);
             Assert.Equal(Properties.LevelComment, Properties.TrialComment);
+            Properties.TrialComment = "Buy the full game";
+            SerializationInfo Info = new SerializationInfo(typeof(LevelPropertiesComponent), new FormatterConverter());
+            Properties.GetObjectData(Info, new StreamingContext());
+            LevelPropertiesComponent Copy = new LevelPropertiesComponent();
+            Copy.SetObjectData(Info, new StreamingContext());
+            Assert.Equal(new[] { "Buy the full game", "Growing Pains" }, new[] { Copy.TrialComment, Copy.LevelName });
+
             float Radius = Game.GetSceneObject("Map").World.Right.Length();
-            Frames(20);
-            Assert.True(Game.GetSceneObject("Map").World.Right.Length() > Radius);
+            Frames(40);
+            float Grown = Game.GetSceneObject("Map").World.Right.Length() / Radius;
+            Assert.True(Grown > 1);
+            // In versus the floor scales one frame in four, at the same rate overall.
+            Game.IsMultiplayer = true;
+            Radius = Game.GetSceneObject("Map").World.Right.Length();
+            Frames(40);
+            Game.IsMultiplayer = false;
+            Assert.Equal(Grown, Game.GetSceneObject("Map").World.Right.Length() / Radius, 4);
         }
 
         [Fact]

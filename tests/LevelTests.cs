@@ -66,6 +66,10 @@ namespace Tests
             Frames(40);
             Assert.Equal(Enemy, Find("Enemy0").World.Translation);
             Assert.NotEqual(Facing, Find("SpikeBall").World.Forward);
+            // Straight above the player an enemy has no way to push.
+            Place("Enemy0", Find("You").World.Translation + new Vector3(0, 4, 0));
+            Frames(2);
+            Assert.False(float.IsNaN(Find("Enemy0").World.Translation.X));
             Play(2);
             float Before = Vector3.Distance(Find("Enemy0").World.Translation, Find("You").World.Translation);
             Frames(40);
