@@ -63,8 +63,9 @@ namespace MarbleArena
             try
             {
                 CurrentSong = CueName;
-                // The previous Music cue is not stopped; it keeps playing and stays in PlayingCues
-                // until it ends.
+                // The previous song stops first; Update drops its cue from PlayingCues once stopped.
+                if (Music != null && !Music.IsDisposed)
+                    Music.Stop(AudioStopOptions.AsAuthored);
                 Music = MusicBank.GetCue(CueName);
                 Music.Play();
                 this.PlayingCues.Add(Music);
