@@ -32,14 +32,15 @@ namespace MarbleArena
         public bool NewRight;
 
         /// <summary>
-        /// The starting state is read from player one whatever PlayerID is, so a button already
-        /// held on another pad can register as new on the first update.
+        /// The starting state is read from this pad, so a button already held is not new on the
+        /// first update.
         /// </summary>
-        protected GamePadState LastPad = GamePad.GetState(PlayerIndex.One);
+        protected GamePadState LastPad;
 
         public PadUtil(int PlayerID)
         {
             this.PlayerID = PlayerID;
+            LastPad = GamePad.GetState((PlayerIndex)PlayerID);
         }
 
         public override void UpdateControls()

@@ -1129,9 +1129,11 @@ namespace MarbleArena
             }
             this.gameTime = gameTime;
             GamePadState = GamePad.GetState(PrimaryPlayer);
-            Audio.Listener.Up = view.Up;
-            Audio.Listener.Forward = view.Forward;
-            Audio.Listener.Position = view.Translation + view.Forward * 10;
+            // The listener sits at the camera, whose placement is the inverse of the view matrix.
+            Matrix Camera = Matrix.Invert(view);
+            Audio.Listener.Up = Camera.Up;
+            Audio.Listener.Forward = Camera.Forward;
+            Audio.Listener.Position = Camera.Translation + Camera.Forward * 10;
 
             if (RumbleTimeout > 0)
             {

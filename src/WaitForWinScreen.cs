@@ -39,7 +39,8 @@ namespace MarbleArena
                 }
             }
 
-            if (TimeOut > 0)
+            // The wait holds while the game is paused.
+            if (TimeOut > 0 && !Game.Paused)
             {
                 TimeOut--;
 
