@@ -28,7 +28,7 @@ namespace MarbleArena
 
         private const int LevelStartingDelay = 90;
 
-        private const float moveScale = 100f;
+        private const float FullHealth = 100f;
 
         public bool AlwaysShowSplashScreen = false;
 
@@ -304,7 +304,7 @@ namespace MarbleArena
             // collision does not stall.
             for (int i = 1; i <= 6; i++)
             {
-                Model BalloonModel = Content.Load<Model>("Meshes\\Orb" + i);
+                Content.Load<Model>("Meshes\\Orb" + i);
             }
 
             environment = Content.Load<SceneEnvironment>("Environment/Environment");
@@ -327,9 +327,9 @@ namespace MarbleArena
 
         public SceneObject GetSceneObject(string Object)
         {
-            SceneObject but = null;
-            sceneInterface.ObjectManager.Find(Object, true, out but);
-            return but;
+            SceneObject Found = null;
+            sceneInterface.ObjectManager.Find(Object, true, out Found);
+            return Found;
         }
 
         private bool HasFallen(SceneObject O)
@@ -356,12 +356,12 @@ namespace MarbleArena
 
         public void DestroyObject(string Name)
         {
-            SceneObject But;
-            if (!Game.sceneInterface.ObjectManager.Find(Name, true, out But))
+            SceneObject Found;
+            if (!Game.sceneInterface.ObjectManager.Find(Name, true, out Found))
             {
                 return;
             }
-            Game.sceneInterface.ObjectManager.Remove(But);
+            Game.sceneInterface.ObjectManager.Remove(Found);
 
         }
 
@@ -517,10 +517,6 @@ namespace MarbleArena
                 ColliderObject.Components.Add(Audio);
             }
 
-            Vector3 CollisionPosition = ColliderObject.World.Translation;
-            float DistanceFromGround = CollisionPosition.Y - GroundPosition;
-
-
             Game.Audio.PlayCue("Knock", Audio.Emitter, "Intensity", Intensity);
 
 
@@ -572,7 +568,7 @@ namespace MarbleArena
                     AudioComponent Audio = GetAudioComponent(ColliderObject);
                     Game.Audio.PlayCue("MarbleShatter", Audio.Emitter);
 
-                    string SceneName = "";
+                    string MeshName = "";
 
                     // Each marble name maps to the orb mesh of its colour, so the shards match the
                     // marble that broke. Unknown names fall back to Orb2.
@@ -580,32 +576,32 @@ namespace MarbleArena
                     {
                         case "You":
                         case "P0":
-                            SceneName = "Meshes\\Orb1";
+                            MeshName = "Meshes\\Orb1";
                             break;
                         case "Enemy0":
-                            SceneName = "Meshes\\Orb2";
+                            MeshName = "Meshes\\Orb2";
                             break;
                         case "Enemy1":
                         case "P1":
-                            SceneName = "Meshes\\Orb3";
+                            MeshName = "Meshes\\Orb3";
                             break;
                         case "Enemy2":
                         case "P3":
-                            SceneName = "Meshes\\Orb4";
+                            MeshName = "Meshes\\Orb4";
                             break;
                         case "Enemy3":
-                            SceneName = "Meshes\\Orb5";
+                            MeshName = "Meshes\\Orb5";
                             break;
                         case "Enemy4":
                         case "P2":
-                            SceneName = "Meshes\\Orb6";
+                            MeshName = "Meshes\\Orb6";
                             break;
                         default:
-                            SceneName = "Meshes\\Orb2";
+                            MeshName = "Meshes\\Orb2";
                             break;
                     }
 
-                    Model Balloon = Content.Load<Model>(SceneName);
+                    Model Balloon = Content.Load<Model>(MeshName);
 
                     ModelMesh BalloonMesh = Balloon.Meshes[0];
                     SceneObject NewBalloon = new SceneObject(BalloonMesh, "B");
@@ -696,8 +692,6 @@ namespace MarbleArena
                     }
                 }
             }
-
-            SceneObject Ground = GetSceneObject("SpikeBall");
         }
 
         public static int MaxTries = 10000;
@@ -796,31 +790,23 @@ namespace MarbleArena
                 return;
             }
 
-            Vector3 PlayerPosition = Player.World.Translation;
-
-
             for (int i = 0; i < MaxBalls; i++)
             {
                 SceneObject o = GetSceneObject("Enemy" + i);
                 if (o != null)
                 {
-                    AIComponent AI = GetAIComponent(o);
+                    GetAIComponent(o);
                 }
             }
         }
         public void CheckWinConditions()
         {
             bool AllDead = true;
-            int Balls = 0;
             // Enemies are looked up as Enemy0 to Enemy10 (MaxBalls is 11). Because IsDead is true
             // for missing names, gaps in the numbering are allowed. The loop stops at the first
-            // living enemy, so Balls only counts up to that point.
+            // living enemy.
             for (int i = 0; i < MaxBalls; i++)
             {
-                if (GetSceneObject("Enemy" + i) != null)
-                {
-                    Balls++;
-                }
                 if (!IsDead("Enemy" + i, false))
                 {
                     AllDead = false;
@@ -921,13 +907,9 @@ namespace MarbleArena
                 {
                     if (o.Name.Contains("Map"))
                     {
-                        Matrix MapScale;
-                        Matrix.CreateScale(Amount,
-                      
-                          out MapScale);
                         // The scale goes on the left, so it applies in the map's local space
                         // before its existing transform.
-                        o.World = MapScale * o.World;
+                        o.World = Matrix.CreateScale(Amount) * o.World;
                     }
                 }
             }
@@ -1057,7 +1039,7 @@ namespace MarbleArena
         {
             HighScore.String = "Skill: Level " + Settings.HighestLevel;
 
-            if (Settings.HighestLevel > 50)
+            if (Settings.HighestLevel > LastLevelOfGame)
             {
                 HighScore.String = "Skill: Marble Master (" + Settings.CompletionRetries + " Retries)";
                 if (Settings.CompletionRetries == 1)
@@ -1083,7 +1065,7 @@ namespace MarbleArena
                     XULWidget Bar = XULBase.GetWidget("HealthBar");
                     if (Bar != null)
                     {
-                        Bar.Size.X = (Damage.Health / moveScale) * Bar.Parent.Size.X;
+                        Bar.Size.X = (Damage.Health / FullHealth) * Bar.Parent.Size.X;
                     }
                 }
             }
@@ -1099,7 +1081,7 @@ namespace MarbleArena
             {
                 Retries.String = Tries.ToString() + " (Practice)";
             }
-            XULLevel.String = (CurrentLevel).ToString();
+            XULLevel.String = CurrentLevel.ToString();
 
             
 
@@ -1108,7 +1090,7 @@ namespace MarbleArena
             if (LevelStarting > 0)
             {
                 StartNote.String = "Level " + CurrentLevel;
-                if (CurrentLevel == 50)
+                if (CurrentLevel == LastLevelOfGame)
                 {
                     StartNote.String = "Final Level!";
                 }
