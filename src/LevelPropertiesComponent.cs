@@ -48,10 +48,7 @@ namespace MarbleArena
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            StarterGame.GetGame();
-            int i;
-            
-            i = this.TimerSeconds;
+            int i = this.TimerSeconds;
             SerializationHelper.SerializeFieldOrEnum<int>(ref i, info, "TimerSeconds");
 
             string s = this.LevelComment;

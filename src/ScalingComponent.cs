@@ -52,7 +52,6 @@ namespace MarbleArena
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            StarterGame.GetGame();
             float f = this.ScalePercent;
             // The field is stored under "ScaleRate", not the property name; saved scenes depend on
             // that key.
@@ -61,8 +60,6 @@ namespace MarbleArena
 
         public void SetObjectData(SerializationInfo info, StreamingContext context)
         {
-            StarterGame.GetGame();
-            
             float f = 0.0f;
             SerializationHelper.DeserializeField<float>(ref f, info, "ScaleRate", true);
             this.ScalePercent = f;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
-using XUL;
 
 namespace MarbleArena
 {
@@ -27,8 +26,7 @@ namespace MarbleArena
 
         public uint Serialize(BinaryWriter PacketWriter)
         {
-            int version = CurrentVersion;
-            PacketWriter.Write(version);
+            PacketWriter.Write(CurrentVersion);
             PacketWriter.Write(MusicVolume);
             PacketWriter.Write(SFXVolume);
             PacketWriter.Write(HighestLevel);
@@ -47,8 +45,6 @@ namespace MarbleArena
 
         public uint Deserialize(BinaryReader PacketReader)
         {
-            StarterGame Game = StarterGame.GetGame();
-
             int i;
 
             i = PacketReader.ReadInt32();
@@ -71,9 +67,6 @@ namespace MarbleArena
 
         public bool LoadSettings()
         {
-            StarterGame Game = StarterGame.GetGame();
-            XULBase XULBase = Game.XULBase;
-            
             try
             {
                 using (IsolatedStorageFile isf = GetStore())

@@ -57,12 +57,11 @@ namespace MarbleArena
                 }
 
             }
-            XULFadeComponent C = XULFadeComponent;
-            if (C != null)
-                IsFading = !C.IsFadedIn();
-            if (C != null)
+            if (XULFadeComponent != null)
+                IsFading = !XULFadeComponent.IsFadedIn();
+            if (XULFadeComponent != null)
             {
-                if (C.IsFadedOut() && AllowFadeIn == true)
+                if (XULFadeComponent.IsFadedOut() && AllowFadeIn == true)
                 {
                     if (Preload != null)
                         Preload();
@@ -77,10 +76,9 @@ namespace MarbleArena
 
         public bool IsFadedOut()
         {
-            XULFadeComponent xULFadeComponent = XULFadeComponent;
-            if (xULFadeComponent != null)
+            if (XULFadeComponent != null)
             {
-                return xULFadeComponent.IsFadedOut();
+                return XULFadeComponent.IsFadedOut();
             }
             return false;
         }
@@ -90,9 +88,8 @@ namespace MarbleArena
         }
         public void FadeOut(Operation Preload, Operation WhenComplete)
         {
-            XULFadeComponent f = XULFadeComponent;
             // With no fade component, both callbacks run at once rather than waiting for a fade.
-            if (f == null)
+            if (XULFadeComponent == null)
             {
                 if (Preload != null)
                     Preload();
@@ -101,8 +98,8 @@ namespace MarbleArena
                 return;
             }
 
-            f.TotalFadeTime = 0.4f;
-            f.FadeOut();
+            XULFadeComponent.TotalFadeTime = 0.4f;
+            XULFadeComponent.FadeOut();
             this.Preload = Preload;
             this.WhenComplete = WhenComplete;
             IsFading = true;
