@@ -70,11 +70,11 @@ namespace MarbleArena
                         // On confirm the save level is cleared to 0, which hides Continue the next
                         // time this menu is built.
                         PopUp = new PopUp(() => { Game.IsPracticing = false; StartGame(); Game.Audio.PlayCue("MenuActivate"); Game.Settings.SaveLevel = 0; },
-                            () => { PopUp = null; var i = Game.XULBase.GetWidget("PopUp"); if (i != null) i.Visible = false; }
+                            () => { PopUp = null; var PopUpWidget = Game.XULBase.GetWidget("PopUp"); if (PopUpWidget != null) PopUpWidget.Visible = false; }
                                  );
                         // The pop-up widget is shown here and hidden by the cancel action; a
                         // missing widget is skipped.
-                        var h = Game.XULBase.GetWidget("PopUp"); if (h != null) h.Visible = true;
+                        var PopUpWidget = Game.XULBase.GetWidget("PopUp"); if (PopUpWidget != null) PopUpWidget.Visible = true;
                     }
                     else { Game.IsPracticing = false; StartGame(); }
                 }
@@ -230,12 +230,12 @@ namespace MarbleArena
         public OptionScreen()
         {
             StarterGame.GetGame().QuePage = StarterGame.XULLanguage + "TitleMenuScreen.xml";
-            var MenuItem = AddMenuItem("Back", () => 
+            var BackItem = AddMenuItem("Back", () => 
                  Game.FadeOut(new XULScreen.Operation(()=> {Game.ActiveScreen = new TitleMenuScreen(); SaveChanges(); 
                  })));
 
             // Backing out runs the same action as the Back item, so settings are saved either way.
-            ExitOperation = () => MenuItem.OnActivate();
+            ExitOperation = () => BackItem.OnActivate();
 
             // Volume bars.
             AddMenuItem(() => "Music Volume: " + FloatToIntString(Game.Settings.MusicVolume),
@@ -258,11 +258,9 @@ namespace MarbleArena
         public override void Update(bool Paused)
         {
 
-            GamePadTriggers pt = LastPad.Triggers;
-
             // Holding both triggers past 0.9 and newly pressing Y resets progress to level 1 with
             // full retries.
-            if (pt.Left > 0.9f)
+            if (LastPad.Triggers.Left > 0.9f)
             {
                 if (LastPad.Triggers.Right > 0.9f && NewY)
                 { 

@@ -52,10 +52,10 @@ namespace MarbleArena
             for (int i = 0; i < 4; i++)
             {
                 var Active = Game.PlayerActive[i];
-                var a = Game.XULBase.GetWidget("Active" + i.ToString());
-                if (a != null) a.Visible = Active;
-                a = Game.XULBase.GetWidget("Inactive" + i.ToString());
-                if (a != null) a.Visible = !Active;
+                var Marker = Game.XULBase.GetWidget("Active" + i.ToString());
+                if (Marker != null) Marker.Visible = Active;
+                Marker = Game.XULBase.GetWidget("Inactive" + i.ToString());
+                if (Marker != null) Marker.Visible = !Active;
             }
 
             // Input is not read while fading or while the system guide is shown.
@@ -79,7 +79,7 @@ namespace MarbleArena
                     {
                         MultiplayerLevel--;
                         // Wraps past the first arena to arena 5 and past arena 5 back to 1.
-                        if (MultiplayerLevel < 1) MultiplayerLevel = 5;
+                        if (MultiplayerLevel < 1) MultiplayerLevel = LastMultiplayerLevel;
 
                         Game.LoadLevel(MultiplayerLevel, true);
                         // Level start is reset and play paused, so the preview does not begin
@@ -92,7 +92,7 @@ namespace MarbleArena
                     if (NewRight)
                     {
                         MultiplayerLevel++;
-                        if (MultiplayerLevel > 5) MultiplayerLevel = 1;
+                        if (MultiplayerLevel > LastMultiplayerLevel) MultiplayerLevel = 1;
 
                         Game.LoadLevel(MultiplayerLevel, true);
                         Game.LevelStarting = 0;

@@ -45,11 +45,7 @@ namespace MarbleArena
 
         public override void UpdateControls()
         {
-            StarterGame Game = StarterGame.GetGame();
             GamePadState Pad = GamePad.GetState((PlayerIndex)PlayerID);
-
-            Vector2 StickPos = Pad.ThumbSticks.Left;
-            Vector2 StickPos2 = Pad.ThumbSticks.Right;
 
             NewRShoulder = Pad.Buttons.RightShoulder == ButtonState.Pressed && LastPad.Buttons.RightShoulder != ButtonState.Pressed;
 
@@ -65,21 +61,21 @@ namespace MarbleArena
 
             NewStart = Pad.Buttons.Start == ButtonState.Pressed && LastPad.Buttons.Start != ButtonState.Pressed;
 
-            // Stick threshold. A push past 0.7 on an axis counts as a d-pad press, and fires again
-            // only after the stick comes back inside 0.7.
-            float TS = 0.7f;
+            // A push past 0.7 on an axis counts as a d-pad press, and fires again only after the
+            // stick comes back inside 0.7.
+            float StickThreshold = 0.7f;
 
             NewLeft = Pad.IsButtonDown(Buttons.DPadLeft) && !LastPad.IsButtonDown(Buttons.DPadLeft);
-            NewLeft |= Pad.ThumbSticks.Left.X < -TS && !(LastPad.ThumbSticks.Left.X < -TS);
+            NewLeft |= Pad.ThumbSticks.Left.X < -StickThreshold && !(LastPad.ThumbSticks.Left.X < -StickThreshold);
 
             NewRight = Pad.IsButtonDown(Buttons.DPadRight) && !LastPad.IsButtonDown(Buttons.DPadRight);
-            NewRight |= Pad.ThumbSticks.Left.X > (TS) && !(LastPad.ThumbSticks.Left.X > (TS));
+            NewRight |= Pad.ThumbSticks.Left.X > StickThreshold && !(LastPad.ThumbSticks.Left.X > StickThreshold);
 
             NewUp = Pad.IsButtonDown(Buttons.DPadUp) && !LastPad.IsButtonDown(Buttons.DPadUp);
-            NewUp |= Pad.ThumbSticks.Left.Y > (TS) && !(LastPad.ThumbSticks.Left.Y > (TS));
+            NewUp |= Pad.ThumbSticks.Left.Y > StickThreshold && !(LastPad.ThumbSticks.Left.Y > StickThreshold);
 
             NewDown = Pad.IsButtonDown(Buttons.DPadDown) && !LastPad.IsButtonDown(Buttons.DPadDown);
-            NewDown |= Pad.ThumbSticks.Left.Y < -TS && !(LastPad.ThumbSticks.Left.Y < -TS);
+            NewDown |= Pad.ThumbSticks.Left.Y < -StickThreshold && !(LastPad.ThumbSticks.Left.Y < -StickThreshold);
 
             NewBack = Pad.Buttons.Back == ButtonState.Pressed && LastPad.Buttons.Back != ButtonState.Pressed;
 

@@ -139,7 +139,7 @@ namespace MarbleArena
         /// </summary>
         public string FloatToIntString(float Value)
         {
-            return String.Format("{0:0}", (float)(Value * 10.0f));
+            return String.Format("{0:0}", Value * 10.0f);
         }
 
         public string FloatToString(float Value)
@@ -156,36 +156,36 @@ namespace MarbleArena
         {
             // Pulse phase, wrapped at 2π. At 0.1 per frame one pulse takes about 63 frames.
             Highlight += 0.1f;
-            if (Highlight > 6.28318548f)
+            if (Highlight > MathHelper.TwoPi)
             {
-                Highlight -= 6.28318548f;
+                Highlight -= MathHelper.TwoPi;
             }
 
             int i = 0;
             foreach(MenuItem Entry in MenuItems)
             {
-                XUL.XULLabelWidget wid = Game.XULBase.GetWidget("Text" + i.ToString()) as XUL.XULLabelWidget;
-                if (wid != null)
+                XUL.XULLabelWidget Text = Game.XULBase.GetWidget("Text" + i.ToString()) as XUL.XULLabelWidget;
+                if (Text != null)
                 {
-                    wid.Label = Entry.GetString();
-                    wid.Color = new Color(230, 230, 230);
+                    Text.Label = Entry.GetString();
+                    Text.Color = new Color(230, 230, 230);
 
                     if (i == MenuSelection)
                     {
                         // The cosine term ranges from -60 to 0, giving -35 to +25. The byte cast
                         // and the byte additions wrap around, so negative values change 230 in
                         // ways that depend on wrapping.
-                        byte c = (byte)(Math.Cos(Highlight) * 30.0f - 30.0f + 25);
-                        wid.Color.R += c;
-                        wid.Color.G += c;
-                        wid.Color.B += c;
+                        byte Pulse = (byte)(Math.Cos(Highlight) * 30.0f - 30.0f + 25);
+                        Text.Color.R += Pulse;
+                        Text.Color.G += Pulse;
+                        Text.Color.B += Pulse;
                     }
                 }
 
-                XUL.XULWidget c2 = Game.XULBase.GetWidget("Cursor" + i.ToString());
-                if (c2 != null)
+                XUL.XULWidget Cursor = Game.XULBase.GetWidget("Cursor" + i.ToString());
+                if (Cursor != null)
                 {
-                    c2.Visible = (i == MenuSelection);
+                    Cursor.Visible = (i == MenuSelection);
                 }
 
                 i++;

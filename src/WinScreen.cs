@@ -70,7 +70,7 @@ namespace MarbleArena
 
                     // This check runs before the deferred increment, so it sees the level number
                     // from before it is advanced.
-                    if (Game.CurrentLevel == 50)
+                    if (Game.CurrentLevel == Game.LastLevelOfGame)
                     {
                         Game.XULFadeComponent.TotalFadeTime = 2.0f;
                     }
