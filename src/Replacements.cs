@@ -62,9 +62,9 @@ namespace MarbleArena
             StarterGame Game = StarterGame.GetGame();
             
             try{
-                var t = Game.GetSceneObject(TargetName);
-                if(t==null) return;
-                Target = t.World.Translation; 
+                var TargetObject = Game.GetSceneObject(TargetName);
+                if(TargetObject==null) return;
+                Target = TargetObject.World.Translation; 
             }
             catch{} 
         }
@@ -83,9 +83,7 @@ namespace MarbleArena
                 TargetUpdate=TargetUpdateRate;
             }
 
-            var pos = MySelf.World;
-           
-            var dir = Target - pos.Translation;
+            var dir = Target - MySelf.World.Translation;
             // Height is dropped so the push stays horizontal.
             dir.Y = 0;
 
